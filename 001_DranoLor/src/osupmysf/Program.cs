@@ -64,7 +64,7 @@ namespace osupmysf
             }
 
             // osupgrd removal / install / restart
-            string strPathCur = System.IO.Directory.GetDirectoryRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
+            string strPathCur = Environment.GetEnvironmentVariable("SystemDrive") + System.IO.Path.DirectorySeparatorChar;
 
 
             string strPathDef = strPathCur + @"util2\osupgrd\";
@@ -78,7 +78,7 @@ namespace osupmysf
             cmdInstall = cmdStart + strPathExe + @" -s";
             Log.OutWithTag(@"args", CDebugLog.LvImportant, @"cmdInstall : " + cmdInstall);
 
-            string strPathWin = System.IO.Directory.GetDirectoryRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
+            string strPathWin = Environment.GetEnvironmentVariable("SystemDrive") + System.IO.Path.DirectorySeparatorChar;
             string strPathPf = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
 
             // Strips the drive root and quotes the rest, e.g. C:\"Program Files (x86)", because
@@ -127,6 +127,7 @@ namespace osupmysf
                         f = true;
                         break;
                     }
+                    current.Dispose();
                     System.Threading.Thread.Sleep(1000);
                 }
                 catch (Exception)

@@ -59,7 +59,7 @@ namespace WinUpGrd.General
         {
             get
             {
-                string root = Directory.GetDirectoryRoot(System.Environment.GetFolderPath(System.Environment.SpecialFolder.System));
+                string root = System.Environment.GetEnvironmentVariable("SystemDrive") + Path.DirectorySeparatorChar;
                 string folder = Path.Combine(root, "util10", AppInitialBase.AppAbbreviation);
 
                 return folder;
@@ -72,7 +72,7 @@ namespace WinUpGrd.General
             {
                 // This is the parent of WORK_FOLDER_PATH, so anything extracted here shares
                 // "util10" with the work, definition and log folders.
-                string root = Directory.GetDirectoryRoot(System.Environment.GetFolderPath(System.Environment.SpecialFolder.System));
+                string root = System.Environment.GetEnvironmentVariable("SystemDrive") + Path.DirectorySeparatorChar;
                 string folder = Path.Combine(root, "util10");
                 return folder;
             }

@@ -51,12 +51,12 @@ namespace WinUpGrd.General
             // システムドライブ
             if (_convString.Contains("[SystemDrive]"))
             {
-                var tmpStr = Directory.GetDirectoryRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
+                var tmpStr = Environment.GetEnvironmentVariable("SystemDrive") + Path.DirectorySeparatorChar;
                     _convString = _convString.Replace("[SystemDrive]", tmpStr);
             }
             if (_convString.Contains("[SYSTEMDRIVE]"))
             {
-                var tmpStr = Directory.GetDirectoryRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
+                var tmpStr = Environment.GetEnvironmentVariable("SystemDrive") + Path.DirectorySeparatorChar;
                 _convString = _convString.Replace("[SYSTEMDRIVE]", tmpStr);
             }
 

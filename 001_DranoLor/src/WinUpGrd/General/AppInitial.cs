@@ -51,9 +51,8 @@ namespace WinUpGrd.General
         {
             get
             {
-                // Root of the drive holding the system folder, e.g. "C:\" from
-                // "C:\Windows\System32".
-                string strPathTemp = Directory.GetDirectoryRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
+                // Root of the system drive, e.g. "C:\" from %SystemDrive% "C:".
+                string strPathTemp = Environment.GetEnvironmentVariable("SystemDrive") + Path.DirectorySeparatorChar;
                 strPathTemp = Path.Combine(strPathTemp, @"util10", AppInitialBase.AppAbbreviation);
 
                 return strPathTemp;
@@ -65,7 +64,7 @@ namespace WinUpGrd.General
             get
             {
                 //to define directory
-                string strPath = Directory.GetDirectoryRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
+                string strPath = Environment.GetEnvironmentVariable("SystemDrive") + Path.DirectorySeparatorChar;
                 strPath = Path.Combine(strPath, @"util10");
 
                 return strPath;
