@@ -31,6 +31,16 @@ namespace WinUpGrd.Tests
             return drive;
         }
 
+        /// <summary>
+        /// Points the program's system drive (read from %SystemDrive%) at a new folder.
+        /// </summary>
+        public static string UseNewSystemDrive()
+        {
+            string drive = NewSystemDrive();
+            Environment.SetEnvironmentVariable("SystemDrive", drive);
+            return drive;
+        }
+
         public static void WriteScript(string path, string body)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));

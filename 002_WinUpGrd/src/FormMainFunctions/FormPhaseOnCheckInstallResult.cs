@@ -48,11 +48,11 @@ namespace WinUpGrd.FormMainFunctions
             {
                 // Modules past the installed state are skipped; only states at or below installed
                 // are examined here.
-                if (targetInfoTmp.state <= ProjectDefData.ProcessStatus.pstate_4_installed)
+                if (targetInfoTmp.state <= ProjectDefData.ProcessStatus.pstate_4_to_check_install)
                 {
                     // A state below installed means the install step never completed for this
                     // module, so the whole phase fails instead of checking it.
-                    if (targetInfoTmp.state < ProjectDefData.ProcessStatus.pstate_4_installed)
+                    if (targetInfoTmp.state < ProjectDefData.ProcessStatus.pstate_4_to_check_install)
                     {
                         debugLog.OutWithTag(this, 10, "ProcessStatus is invalid. " + targetInfoTmp.ProcessDefName + "=" + targetInfoTmp.state);
                         phaseEnd(PhaseResult.Fail);

@@ -8,6 +8,7 @@ using System.Net;
 using DranoLor.Common;
 using WinUpGrd;
 using WinUpGrd.General;
+using WinUpGrd.Common.DownloadFiles;
 
 namespace WinUpGrd.FormMainFunctions
 {

@@ -41,12 +41,12 @@ namespace WinUpGrd.FormMainFunctions
 
             foreach (ProjectDefData.ProcessInfo targetInfoTmp in appContext.CurrentProcessGrope)
             {
-                // Only states at or below to-uninstall are examined; later states are skipped.
-                if (targetInfoTmp.state <= ProjectDefData.ProcessStatus.pstate_2_to_uninstall)
+                // Only states at or below to-check-uninstall are examined; later states are skipped.
+                if (targetInfoTmp.state <= ProjectDefData.ProcessStatus.pstate_2_to_check_uninstall)
                 {
-                    // A state below to-uninstall is invalid at this point and fails the whole
+                    // A state below to-check-uninstall is invalid at this point and fails the whole
                     // phase.
-                    if (targetInfoTmp.state < ProjectDefData.ProcessStatus.pstate_2_to_uninstall)
+                    if (targetInfoTmp.state < ProjectDefData.ProcessStatus.pstate_2_to_check_uninstall)
                     {
                         debugLog.OutWithTag(this, 10, "ProcessStatus is invalid. " + targetInfoTmp.ProcessDefName + "=" + targetInfoTmp.state);
                         phaseEnd(PhaseResult.Fail);

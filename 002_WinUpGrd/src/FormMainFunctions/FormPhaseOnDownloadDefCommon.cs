@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Net;
 using System.Windows.Forms;
 using WinUpGrd.General;
+using WinUpGrd.Common.DownloadFiles;
 
 namespace WinUpGrd.FormMainFunctions
 {

@@ -65,7 +65,7 @@ namespace WinUpGrd.FormMainFunctions
             List<AsyncDownloadModules.DownloadItemInfo> listDownloadModules = new List<AsyncDownloadModules.DownloadItemInfo>();
             foreach (ProjectDefData.ProcessInfo processInfo in appContext.CurrentProcessGrope)
             {
-                if (processInfo.state == ProjectDefData.ProcessStatus.pstate_0_on_download_modules)
+                if (processInfo.state == ProjectDefData.ProcessStatus.pstate_0_to_download)
                 {
                     ProcessDefInfo info = GetProcessInfoFromDefName(processInfo.ProcessDefName);
                     if (info == null)
@@ -165,7 +165,7 @@ namespace WinUpGrd.FormMainFunctions
             bool doProcessResFile = false;
             bool doManualFileExtract = false;
 
-            if (processInfo.ProcessType == ProcessDefInfo.tagProcessType.ProcessTypeAll)
+            if (processInfo.ProcessType == ProcessDefInfo.tagProcessType.ProcessTypeUpdate)
             {
                 doProcessResFile = true;
                 doManualFileExtract = true;

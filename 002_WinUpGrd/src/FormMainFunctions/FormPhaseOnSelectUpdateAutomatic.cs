@@ -69,7 +69,7 @@ namespace WinUpGrd.FormMainFunctions
                 // 処理定義毎の状態のうち、条件不一致でなく更新完了前の状態なら次の処理に進む
                 if (
                     (procInfo.state != ProjectDefData.ProcessStatus.pstate_8_not_mutching) &&
-                    (procInfo.state < ProjectDefData.ProcessStatus.pstate_5_update_complete)
+                    (procInfo.state < ProjectDefData.ProcessStatus.pstate_5_checked)
                     )
                 {
                     if (procInfo.state <= 0)

@@ -78,11 +78,11 @@ namespace WinUpGrd.FormMainFunctions
                 pDefTmp = appContext.CurrentProcessGrope[i];
                 // Only entries exactly at the first uninstall state are handled; a lower state is
                 // treated as corrupt data and fails the phase.
-                if (pDefTmp.state > ProjectDefData.ProcessStatus.pstate_1_to_check_uninstall)
+                if (pDefTmp.state > ProjectDefData.ProcessStatus.pstate_1_to_uninstall)
                 {
                     continue;
                 }
-                if (pDefTmp.state < ProjectDefData.ProcessStatus.pstate_1_to_check_uninstall)
+                if (pDefTmp.state < ProjectDefData.ProcessStatus.pstate_1_to_uninstall)
                 {
                     debugLog.OutWithTag(this, 10, "ProcessStatus is invalid. " + pDefTmp.ProcessDefName + "=" + pDefTmp.state);
                     phaseEnd(PhaseResult.Fail);

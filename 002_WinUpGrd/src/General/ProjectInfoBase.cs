@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 
 using DranoLor.Common;
-using DranoLor.Common.WinVersion;
+using static DranoLor.Common.WinVersion;
 
 namespace WinUpGrd.General
 {

@@ -7,6 +7,14 @@ namespace DranoLor.Common
     public class CDebugLog : CDebugLogBase
     {
         /// <summary>
+        /// Named message levels for the callers that pass a level by name.
+        /// </summary>
+        public static class LogLevel
+        {
+            public const int LV_10 = LvImportant;
+        }
+
+        /// <summary>
         /// Same logger, but the file goes to the shared "def" folder under the system drive instead
         /// of AppData.
         /// </summary>
