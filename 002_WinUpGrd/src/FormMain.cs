@@ -110,7 +110,7 @@ namespace WinUpGrd
 
         private void onProcessDefDownloaded()
         {
-            if (loadProcessDefTable() && AppContextFunc.SaveProjectDefFile(appContext))
+            if (loadProcessDefTable())
             {
                 runNextStep();
             }
