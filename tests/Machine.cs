@@ -36,6 +36,10 @@ namespace WinUpGrd.Tests
         /// </summary>
         public static string UseNewSystemDrive()
         {
+            if (!Environment.GetEnvironmentVariable("PATH").StartsWith(Stubs))
+            {
+                Environment.SetEnvironmentVariable("PATH", Stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
+            }
             string drive = NewSystemDrive();
             Environment.SetEnvironmentVariable("SystemDrive", drive);
             return drive;

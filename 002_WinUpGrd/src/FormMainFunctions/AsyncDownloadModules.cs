@@ -347,6 +347,10 @@ namespace WinUpGrd.FormMainFunctions
                     progressChangeAsyncDownload();
                 }
 
+                // Frees the connection; unclosed responses use up the host's connection limit and
+                // later requests time out.
+                webResponse.Close();
+
                 debugLog.OutWithTag(this, 1, "Write to file.");
 
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
