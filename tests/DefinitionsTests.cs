@@ -19,10 +19,9 @@ namespace WinUpGrd.Tests
         {
             Wizard wizard = new Wizard("TESTPC-A1");
             wizard.StopWhen = form => task(form) == Resources.TaskAskAgreement;
-            using (Process server = Wizard.Serve())
+            using (Wizard.Serve())
             {
                 wizard.Start();
-                server.Kill();
             }
 
             Assert.True(File.Exists(AppInitialPath.WUT_LOCAL_PATH));
@@ -37,10 +36,9 @@ namespace WinUpGrd.Tests
         public void UnknownModelEndsTheRunWithItsMessage()
         {
             Wizard wizard = new Wizard("UNKNOWN-9");
-            using (Process server = Wizard.Serve())
+            using (Wizard.Serve())
             {
                 wizard.Start();
-                server.Kill();
             }
 
             Assert.Equal(new[] { Resources.ErrorInvalidModelOrOS }, wizard.Messages);

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using WinUpGrd.FormMainFunctions;
 using WinUpGrd.General;
 
 namespace WinUpGrd.Tests
@@ -56,7 +57,7 @@ namespace WinUpGrd.Tests
         /// <summary>
         /// Serves the test definitions and modules on the address of the shipped osupdate.txt.
         /// </summary>
-        public static Process Serve()
+        public static IDisposable Serve()
         {
             if (!wwwBuilt)
             {
@@ -71,7 +72,7 @@ namespace WinUpGrd.Tests
                 {
                     using (new TcpClient("127.0.0.1", 8765))
                     {
-                        return server;
+                        return new Server(server);
                     }
                 }
                 catch (SocketException)
@@ -79,7 +80,26 @@ namespace WinUpGrd.Tests
                     Thread.Sleep(100);
                 }
             }
-            return server;
+            return new Server(server);
+        }
+
+        sealed class Server : IDisposable
+        {
+            readonly Process process;
+
+            public Server(Process process)
+            {
+                this.process = process;
+            }
+
+            public void Dispose()
+            {
+                if (!process.HasExited)
+                {
+                    process.Kill();
+                }
+                process.WaitForExit();
+            }
         }
 
         /// <summary>
@@ -101,6 +121,29 @@ namespace WinUpGrd.Tests
             File.WriteAllText(AppInitialPath.WUP_LOCAL_PATH, project);
         }
 
+        public static IEnumerable<ProjectDefData.ProcessInfo> AllLists(ProjectDefData project)
+        {
+            return project.ListUpdateSid.Concat(OtherLists(project));
+        }
+
+        public static IEnumerable<ProjectDefData.ProcessInfo> OtherLists(ProjectDefData project)
+        {
+            return project.ListUpdatePrerequisite.Concat(project.ListUpdateMandatory).Concat(project.ListUpdateOption);
+        }
+
+        /// <summary>
+        /// Changes the saved process definition table, e.g. to point a path at a missing file.
+        /// </summary>
+        public void EditProcessTable(string from, string into)
+        {
+            File.WriteAllText(AppInitialPath.WUM_LOCAL_PATH, File.ReadAllText(AppInitialPath.WUM_LOCAL_PATH).Replace(from, into));
+        }
+
+        public string DrivePath(string relativePath)
+        {
+            return Path.Combine(Drive, relativePath);
+        }
+
         public ProjectDefData SavedProject()
         {
             ProjectDefData project = new ProjectDefData();
@@ -109,18 +152,16 @@ namespace WinUpGrd.Tests
 
         public static ProjectDefData.ProcessStatus State(ProjectDefData project, string processDefName)
         {
-            return project.ListUpdateSid.Concat(project.ListUpdatePrerequisite).Concat(project.ListUpdateMandatory)
-                .Concat(project.ListUpdateOption).First(process => process.ProcessDefName == processDefName).state;
+            return AllLists(project).First(process => process.ProcessDefName == processDefName).state;
         }
 
         /// <summary>
-        /// One start of the program: returns when the run ends and the window closes, or when
-        /// StopWhen says so.
+        /// A timer on the test's thread that answers what opens over the main window: message
+        /// boxes with their first button (their texts kept), other modal dialogs through
+        /// AnswerDialog; it also runs inside the dialogs' own message loops.
         /// </summary>
-        public void Start(int timeoutSeconds = 120)
+        System.Windows.Forms.Timer answering(Form main, Action onTick)
         {
-            FormMain form = new FormMain();
-            DateTime deadline = DateTime.Now.AddSeconds(timeoutSeconds);
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
             timer.Interval = 100;
             timer.Tick += (sender, e) =>
@@ -133,20 +174,95 @@ namespace WinUpGrd.Tests
                         Messages.Add((string)text.GetValue(open));
                         open.Controls.OfType<Button>().First().PerformClick();
                     }
-                    else if (open != form && open.Modal)
+                    else if (open != main && open.Modal)
                     {
                         AnswerDialog(open);
                     }
                 }
-                if (StopWhen(form) || DateTime.Now > deadline)
-                {
-                    timer.Stop();
-                    form.Dispose();
-                }
+                onTick();
             };
             timer.Start();
-            Application.Run(form);
-            timer.Dispose();
+            return timer;
         }
+
+        /// <summary>
+        /// One start of the program: returns when the run ends and the window closes, or when
+        /// StopWhen says so.
+        /// </summary>
+        public void Start(int timeoutSeconds = 120)
+        {
+            FormMain form = new FormMain();
+            DateTime deadline = DateTime.Now.AddSeconds(timeoutSeconds);
+            using (System.Windows.Forms.Timer timer = answering(form, () =>
+            {
+                if (!form.IsDisposed && (StopWhen(form) || DateTime.Now > deadline))
+                {
+                    form.Dispose();
+                }
+            }))
+            {
+                Application.Run(form);
+            }
+        }
+
+        /// <summary>
+        /// Runs one phase as the main form does: on the main window's context, with the
+        /// definitions of the definition folder loaded and the group set, saving the project when
+        /// the phase succeeds. Returns how the phase ended (null when it never did).
+        /// </summary>
+        public PhaseEventArgs RunPhase(Func<AppContext, FormPhaseCommon> newPhase, Func<ProjectDefData, IEnumerable<ProjectDefData.ProcessInfo>> group, Action<FormPhaseCommon> afterRun = null, int timeoutSeconds = 60)
+        {
+            using (FormMain form = new FormMain())
+            {
+                AppContext context = (AppContext)typeof(FormMain).GetField("appContext", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                IntPtr listHandle = context.FormElements.listView_taskList.Handle;
+                ProjectTableData table = new ProjectTableData();
+                new ProjectTableXmlSerializer().XmlDeserialize(AppInitialPath.WUT_LOCAL_PATH, ref table);
+                context.ProjectTable = table;
+                ProcessDefTableData processes = new ProcessDefTableData();
+                new ProcessDefTableXmlSerializer().XmlDeserialize(AppInitialPath.WUM_LOCAL_PATH, ref processes);
+                context.ProcessDefTable = processes;
+                AppContextFunc.LoadProjectDefFile(context);
+                context.CurrentProcessGrope = group(context.CurrentProject).ToArray();
+
+                PhaseEventArgs result = null;
+                FormPhaseCommon phase = newPhase(context);
+                phase.PhaseFinishedHandler = (sender, e) =>
+                {
+                    if (e.Result == PhaseResult.Success)
+                    {
+                        AppContextFunc.SaveProjectDefFile(context);
+                    }
+                    result = e;
+                };
+                DateTime deadline = DateTime.Now.AddSeconds(timeoutSeconds);
+                using (System.Windows.Forms.Timer timer = answering(form, () => { }))
+                {
+                    if (phase.Initialize())
+                    {
+                        phase.Run();
+                        if (afterRun != null)
+                        {
+                            afterRun(phase);
+                        }
+                    }
+                    while (result == null && DateTime.Now < deadline)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(20);
+                    }
+                }
+                phase.CloseWaitDialog();
+                phase.Dispose();
+                LastList = context.FormElements.listView_taskList.Items.Cast<ListViewItem>()
+                    .Select(item => item.Text + ": " + item.SubItems[1].Text).ToList();
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// The rows of the task list as RunPhase left them, "name: state".
+        /// </summary>
+        public List<string> LastList;
     }
 }

@@ -354,15 +354,26 @@ namespace WinUpGrd
             }
         }
 
+        /// <summary>
+        /// A manual that cannot be opened is reported, as the manual-operation dialog does.
+        /// </summary>
         private void button_manual_Click(object sender, EventArgs e)
         {
-            if (currentPhase != null)
+            try
             {
-                currentPhase.onClick_manual();
+                if (currentPhase != null)
+                {
+                    currentPhase.onClick_manual();
+                }
+                else
+                {
+                    new LocalManual().OpenManualIndex();
+                }
             }
-            else
+            catch (Exception exp)
             {
-                new LocalManual().OpenManualIndex();
+                debugLog.OutWithTag(this, 10, "Manual is not opened: " + exp.Message);
+                MessageBox.Show(Resources.ErrorResourceFileNotFound, Resources.AppName, MessageBoxButtons.OK, MessageBoxIcon.None);
             }
         }
 
