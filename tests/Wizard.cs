@@ -65,7 +65,9 @@ namespace WinUpGrd.Tests
                 make.WaitForExit();
                 wwwBuilt = make.ExitCode == 0;
             }
-            Process server = Process.Start(new ProcessStartInfo("python3", "-m http.server 8765 --bind 127.0.0.1 --directory \"" + www + "\"") { UseShellExecute = false, RedirectStandardError = true });
+            Process server = Process.Start(new ProcessStartInfo("python3", "-m http.server 8765 --bind 127.0.0.1 --directory \"" + www + "\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            server.BeginOutputReadLine();
+            server.BeginErrorReadLine();
             for (int i = 0; i < 50; i++)
             {
                 try
