@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -15,8 +16,19 @@ namespace WinUpGrd.Tests
             string drive = Machine.NewSystemDrive();
             string record = Path.Combine(drive, "record.txt");
             Machine.WriteScript(Path.Combine(drive, "util2/osupgrd/setup.exe"), "echo \"setup $*\" >> " + record);
-            Machine.WriteScript(Path.Combine(drive, "Panasonic/osupgrd/osupgrd.exe"), "echo restart >> " + record);
+
+            // The utility's own folder as the helper names it: a run without /PID: logs its commands.
+            Machine.StartMono(Helper, "", drive).WaitForExit();
+            string restartCommand = File.ReadAllLines(logOf(drive)).Last(line => line.Contains("cmdRestart : "));
+            string utility = restartCommand.Substring(restartCommand.IndexOf("start /wait ") + 12).Replace("\"", "").Replace('\\', '/');
+            Machine.WriteScript(utility, "echo restart >> " + record);
+            File.Delete(logOf(drive));
             return drive;
+        }
+
+        static string logOf(string drive)
+        {
+            return Path.Combine(drive, "util10/osupgrd/def/osupmysf.exe.log");
         }
 
         [Fact]
@@ -50,7 +62,7 @@ namespace WinUpGrd.Tests
             Thread.Sleep(500);
 
             Assert.False(File.Exists(Path.Combine(drive, "record.txt")));
-            string log = File.ReadAllText(Path.Combine(drive, "util10/osupgrd/def/osupmysf.exe.log"));
+            string log = File.ReadAllText(logOf(drive));
             Assert.Contains("cmdRestart", log);
             Assert.Contains("invalid args", log);
         }

@@ -127,6 +127,7 @@ namespace osupmysf
                         f = true;
                         break;
                     }
+                    // Frees the handle, so that the next poll looks the process up anew.
                     current.Dispose();
                     System.Threading.Thread.Sleep(1000);
                 }
