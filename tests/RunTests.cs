@@ -83,6 +83,40 @@ namespace WinUpGrd.Tests
         }
 
         [Fact]
+        public void CancelDuringInstallsStopsBeforeTheNextOneAndTheNextStartContinues()
+        {
+            Wizard wizard = new Wizard();
+            wizard.SaveProjectAt(ProjectDefData.ProjectStatus.Prjst09UpdateMandatory, "DriverA=pstate_3_to_install", "CommonLib=pstate_3_to_install", "DriverB=pstate_8_not_mutching", "GuideDoc=pstate_5_checked");
+            Machine.WriteScript(wizard.DrivePath("util10/pac/drivera/setup.exe"), "sleep 1");
+            Machine.WriteScript(wizard.DrivePath("util10/pac/commonlib/setup.exe"), "sleep 1");
+            bool cancelled = false;
+            wizard.StopWhen = form =>
+            {
+                if (!cancelled && Task(form) == Resources.TaskInstalling)
+                {
+                    cancelled = true;
+                    // Clicked after this tick, so that the timer can answer the question it asks.
+                    form.BeginInvoke(new System.Action(((Button)form.Controls.Find("button_cancel", true)[0]).PerformClick));
+                }
+                return false;
+            };
+            wizard.Start();
+
+            Assert.Equal(new[] { Resources.SuspendProject }, wizard.Messages);
+            ProjectDefData suspended = wizard.SavedProject();
+            Assert.Equal(ProjectDefData.ProjectStatus.Prjst09UpdateMandatory, suspended.ProjectProgress);
+            Assert.Equal(Status.pstate_4_to_check_install, Wizard.State(suspended, "DriverA"));
+            Assert.Equal(Status.pstate_3_to_install, Wizard.State(suspended, "CommonLib"));
+            Assert.False(RunValueSet());
+
+            cancelled = true;
+            wizard.Start();
+
+            Assert.Equal(Status.pstate_4_to_check_install, Wizard.State(wizard.SavedProject(), "CommonLib"));
+            Assert.True(RunValueSet());
+        }
+
+        [Fact]
         public void CancelOnAnAgreementPageDropsTheWork()
         {
             Wizard wizard = new Wizard();
