@@ -57,9 +57,10 @@ namespace WinUpGrd.Tests
             wizard.SaveProjectAt(ProjectDefData.ProjectStatus.Prjst09UpdateMandatory, "DriverA=pstate_4_to_check_install", "CommonLib=pstate_5_checked", "DriverB=pstate_8_not_mutching", "GuideDoc=pstate_5_checked");
             Directory.CreateDirectory(AppInitialPath.MY_MANUAL_FOLDER_PATH);
             File.WriteAllText(Path.Combine(AppInitialPath.MY_MANUAL_FOLDER_PATH, "drivera.html"), "manual");
+            Directory.CreateDirectory(wizard.DrivePath("util10/pac/drivera/"));
             Func<ProjectDefData, System.Collections.Generic.IEnumerable<ProjectDefData.ProcessInfo>> mandatory = project => project.ListUpdateMandatory;
 
-            wizard.AnswerDialog = dialog => Click(dialog, Resources.ButtonOpenManual) && Click(dialog, Resources.ButtonBack);
+            wizard.AnswerDialog = dialog => Click(dialog, Resources.ButtonOpenManual) && Click(dialog, Resources.ButtonOpenFolder) && Click(dialog, Resources.ButtonBack);
             PhaseEventArgs back = wizard.RunPhase(context => new FormPhaseOnCheckInstallResult(context), mandatory);
             wizard.AnswerDialog = dialog => dialog is UserOperation && !(dialog is UserOperationWithoutCheck) && Click(dialog, Resources.ButtonNext);
             PhaseEventArgs next = wizard.RunPhase(context => new FormPhaseOnCheckInstallResult(context), mandatory);
@@ -70,6 +71,7 @@ namespace WinUpGrd.Tests
             Assert.True(next.RequiredRestart);
             Assert.Equal(Status.pstate_4_to_check_install, Wizard.State(wizard.SavedProject(), "DriverA"));
             Assert.Contains("IExplore.exe " + Path.Combine(AppInitialPath.MY_MANUAL_FOLDER_PATH, "drivera.html") + "#inst", File.ReadAllText(wizard.DrivePath("stubs.log")));
+            Assert.Contains("EXPLORER.EXE /e, " + wizard.DrivePath("util10/pac/drivera/"), File.ReadAllText(wizard.DrivePath("stubs.log")));
         }
 
         [Fact]

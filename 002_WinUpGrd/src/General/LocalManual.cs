@@ -92,11 +92,9 @@ namespace WinUpGrd.General
                 return;
             }
 
-            // The unconverted folder path is both checked and opened, so any special-path tokens
-            // in it are not expanded here.
-            if (Directory.Exists(targetProcess.PacFileInfo.ExtractFolderPathUnconverted))
+            if (Directory.Exists(targetProcess.PacFileInfo.ExtractFolderPath))
             {
-                System.Diagnostics.Process.Start("EXPLORER.EXE", "/e, " + targetProcess.PacFileInfo.ExtractFolderPathUnconverted);
+                System.Diagnostics.Process.Start("EXPLORER.EXE", "/e, " + targetProcess.PacFileInfo.ExtractFolderPath);
             }
 
         }

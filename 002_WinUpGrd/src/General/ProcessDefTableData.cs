@@ -190,9 +190,6 @@ namespace WinUpGrd.General
                 }
 
             }
-            /// <summary>
-            /// The unconverted form is also used directly when the folder is opened in Explorer.
-            /// </summary>
             [XmlAttribute("ExtractFolderPathUnconverted")]
             public string ExtractFolderPathUnconverted { get; set; }
             [XmlIgnore]
