@@ -142,6 +142,7 @@ namespace DranoLor.Common
         internal static class NativeMethods
         {
             public const uint FormatMessageFromSystem = 0x00001000;
+            public const uint FormatMessageIgnoreInserts = 0x00000200;
 
             [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
             public static extern uint FormatMessage(
@@ -176,9 +177,9 @@ namespace DranoLor.Common
             this.LogSetting5TimeStamp = DefaultTimeStamp;
 
             this.FilterLevelDebugPrint = DefaultFilterLevelDebugMsgOnRelease;
-            // Release filter levels are set unconditionally; setDebugSetting is never called in
-            // the shown code, so these stay in effect.
+            // Release filter levels first; a DEBUG build lowers them in setDebugSetting.
             this.FilterLevelLogOutput = DefaultFilterLevelLogMsgOnRelease;
+            this.setDebugSetting();
         }
 
 
@@ -240,8 +241,7 @@ namespace DranoLor.Common
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Usage", "CA1801:ReviewUnusedParameters", MessageId = "debugOutLevel")]
         public void OutWithTag(object tagName, int debugOutLevel, int logOutputLevel, string format, params object[] args)
         {
-            // A null tag would throw in tagName.ToString() when tags are shown, so it falls back
-            // to the default tag.
+            // A null tag falls back to the default tag.
             if (tagName == null)
             {
                 tagName = DefaultTag;
@@ -282,12 +282,12 @@ namespace DranoLor.Common
                 return;
             }
 
-            // FormatMessage writes at most 255 characters; longer system texts fail and nothing is
-            // logged.
+            // FormatMessage writes at most 255 characters; a longer system text fails, and then
+            // only the code is logged.
             StringBuilder sb = new StringBuilder(255);
 
             uint ret = NativeMethods.FormatMessage(
-                NativeMethods.FormatMessageFromSystem,
+                NativeMethods.FormatMessageFromSystem | NativeMethods.FormatMessageIgnoreInserts,
                 IntPtr.Zero,
                 (uint)errCode,
                 0,
@@ -295,10 +295,14 @@ namespace DranoLor.Common
                 sb.Capacity,
                 IntPtr.Zero);
 
-            // Zero means FormatMessage failed, and the error is then silently dropped.
+            // Zero means FormatMessage failed, and the error code is logged without its text.
             if (ret > 0)
             {
                 this.OutWithTag(tagName, debugOutLevel, logOutputLevel, @"Last Error = {0}", sb.ToString());
+            }
+            else
+            {
+                this.OutWithTag(tagName, debugOutLevel, logOutputLevel, @"Last Error = {0}", errCode);
             }
         }
 
@@ -340,7 +344,7 @@ namespace DranoLor.Common
 
             if (this.FormatParam3ShowTag)
             {
-                strText = strText + @"[" + tagName.ToString() + @"] ";
+                strText = strText + @"[" + (tagName ?? DefaultTag).ToString() + @"] ";
             }
 
             if (!string.IsNullOrWhiteSpace(this.FormatParam4HeaderMessage))
@@ -353,24 +357,25 @@ namespace DranoLor.Common
             {
                 //パラメータが指定されていない時はそのまま表示する
                 strText += format;
-                return;
             }
-
-            // Plain text replacement instead of string.Format: "{0}" with args {5} gives "5", and
-            // unknown or malformed placeholders stay in the text instead of throwing.
-            string msg = format;
-            try
+            else
             {
-                for (int i = 0; i < args.Length; i++)
+                // Plain text replacement instead of string.Format: "{0}" with args {5} gives "5", and
+                // unknown or malformed placeholders stay in the text instead of throwing.
+                string msg = format;
+                try
                 {
-                    msg = msg.Replace("{" + i.ToString(CultureInfo.InvariantCulture) + "}", Convert.ToString(args[i], CultureInfo.InvariantCulture));
+                    for (int i = 0; i < args.Length; i++)
+                    {
+                        msg = msg.Replace("{" + i.ToString(CultureInfo.InvariantCulture) + "}", Convert.ToString(args[i], CultureInfo.InvariantCulture));
+                    }
                 }
-            }
-            catch (Exception)
-            {
-            }
+                catch (Exception)
+                {
+                }
 
-            strText += msg;
+                strText += msg;
+            }
 
             System.Diagnostics.Debug.Print(strText);
             System.Diagnostics.Debug.Print("\n");
@@ -410,8 +415,8 @@ namespace DranoLor.Common
             if (this.LogSetting5TimeStamp)
             {
                 DateTime dt = DateTime.Now;
-                // Milliseconds are not zero-padded: 7 ms prints as ".7", not ".007".
-                string strMilliSec = dt.Millisecond.ToString(CultureInfo.InvariantCulture);
+                // Milliseconds are zero-padded: 7 ms prints as ".007".
+                string strMilliSec = dt.Millisecond.ToString("000", CultureInfo.InvariantCulture);
                 string strTarget = dt.ToString(
                         @"yyyy/MM/dd, HH:mm:ss",
                         CultureInfo.InvariantCulture);
@@ -421,7 +426,7 @@ namespace DranoLor.Common
             }
             if (this.FormatParam3ShowTag)
             {
-                strText = strText + tagName.ToString() + @", ";
+                strText = strText + (tagName ?? DefaultTag).ToString() + @", ";
             }
             if (!string.IsNullOrWhiteSpace(this.FormatParam4HeaderMessage))
             {

@@ -26,11 +26,18 @@ namespace DranoLor.Common
         }
 
         /// <summary>
-        /// Finalizer may run on another thread; releasing a mutex not owned by that thread throws.
+        /// Finalizer may run on another thread; releasing a mutex not owned by that thread throws,
+        /// and that is ignored here.
         /// </summary>
         ~CMultipleInstancePreventer()
         {
-            this.ReleaseMutex();
+            try
+            {
+                this.ReleaseMutex();
+            }
+            catch (ApplicationException)
+            {
+            }
         }
 
         public void Dispose()
@@ -95,7 +102,7 @@ namespace DranoLor.Common
             }
 
             // res is false when the mutex already existed; the handle is kept but not owned, so
-            // ReleaseMutex skips it.
+            // ReleaseMutex only closes it.
             this.mHasMutexOwnership = res;
             if (this.mHasMutexOwnership == false)
             {
@@ -107,7 +114,7 @@ namespace DranoLor.Common
         }
 
         /// <summary>
-        /// Only acts when owned, so a second call after Dispose is a no-op.
+        /// Releases only when owned and closes the handle, so a second call after Dispose is a no-op.
         /// </summary>
         public void ReleaseMutex()
         {
@@ -123,6 +130,11 @@ namespace DranoLor.Common
                 this.mMutexObject.Close();
                 this.mMutexObject = null;
 
+            }
+            else if (this.mMutexObject != null)
+            {
+                this.mMutexObject.Close();
+                this.mMutexObject = null;
             }
 
         }
