@@ -1,6 +1,7 @@
 // Stand-in for a module's self-extracting package (pac), made for the test data of this machine;
 // not the maker's packager. A package is this program followed by the marker line below and a zip
-// archive: "-silent -f:FOLDER" extracts the archive into FOLDER.
+// archive: "-silent -f:FOLDER" extracts the archive into FOLDER. Its exit code is the number of files
+// extracted; 0 is a failure, the utility's RESULT_FAILED_UNPACK_EXE.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -20,7 +21,7 @@ class Pac
         }
         if (folder == null)
         {
-            return 1;
+            return 0;
         }
 
         byte[] self = File.ReadAllBytes(typeof(Pac).Assembly.Location);
@@ -32,10 +33,11 @@ class Pac
         }
         if (at < 0)
         {
-            return 2;
+            return 0;
         }
 
         int start = at + marker.Length;
+        int extracted = 0;
         using (ZipArchive zip = new ZipArchive(new MemoryStream(self, start, self.Length - start)))
         {
             foreach (ZipArchiveEntry entry in zip.Entries)
@@ -43,9 +45,10 @@ class Pac
                 string path = Path.Combine(folder, entry.FullName);
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 entry.ExtractToFile(path, true);
+                extracted++;
             }
         }
-        return 0;
+        return extracted;
     }
 
     static bool matches(byte[] data, int at, byte[] marker)

@@ -20,7 +20,18 @@ namespace WinUpGrd.Tests
             Directory.CreateDirectory(wizard.DrivePath("util10/apps"));
             File.WriteAllText(wizard.DrivePath("util10/apps/sidtool.txt"), "installed");
 
-            PhaseEventArgs result = wizard.RunPhase(context => new FormPhaseOnCheckCompletedProcess(context), Wizard.AllLists);
+            StringWriter debugger = new StringWriter();
+            TextWriterTraceListener listener = new TextWriterTraceListener(debugger);
+            Debug.Listeners.Add(listener);
+            PhaseEventArgs result;
+            try
+            {
+                result = wizard.RunPhase(context => new FormPhaseOnCheckCompletedProcess(context), Wizard.AllLists);
+            }
+            finally
+            {
+                Debug.Listeners.Remove(listener);
+            }
 
             Assert.Equal(PhaseResult.Success, result.Result);
             ProjectDefData project = wizard.SavedProject();
@@ -29,6 +40,8 @@ namespace WinUpGrd.Tests
             Assert.Equal(Status.pstate_5_checked, Wizard.State(project, "OldTool"));
             Assert.Equal(Status.pstate_0_to_download, Wizard.State(project, "DriverA"));
             Assert.Equal(Status.pstate_0_to_download, Wizard.State(project, "GuideDoc"));
+            // A Debug build shows the lowest level, messages without arguments too, in the debugger.
+            Assert.Contains("] Change found.", debugger.ToString());
         }
 
         [Fact]
@@ -117,6 +130,20 @@ namespace WinUpGrd.Tests
             Assert.Equal(ProcessInfoFunc.tagInstallState.NotInstalled, ProcessInfoFunc.CheckInstall(process));
             confirm.TimeStamp = new DateTime(2024, 5, 10, 20, 0, 0, DateTimeKind.Utc);
             Assert.Equal(ProcessInfoFunc.tagInstallState.Installed, ProcessInfoFunc.CheckInstall(process));
+            // A stamp read without a zone is UTC whatever this PC's zone is.
+            confirm.TimeStamp = new DateTime(2024, 5, 10, 0, 0, 0, DateTimeKind.Unspecified);
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            try
+            {
+                Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+                TimeZoneInfo.ClearCachedData();
+                Assert.Equal(ProcessInfoFunc.tagInstallState.Installed, ProcessInfoFunc.CheckInstall(process));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
 
             File.Delete(confirm.FilePath);
             Assert.Equal(ProcessInfoFunc.tagInstallState.NotInstalled, ProcessInfoFunc.CheckInstall(process));

@@ -68,5 +68,34 @@ namespace WinUpGrd.Tests
             Assert.Equal(new[] { Resources.ErrorDownloadFailed }, wizard.Messages);
             Assert.Equal(Status.pstate_0_to_download, Wizard.State(wizard.SavedProject(), "DriverA"));
         }
+
+        [Fact]
+        [Trait("Process", "Own")]
+        public void ModuleThatFailsToExtractFailsAndKeepsItToDownload()
+        {
+            Wizard wizard = new Wizard();
+            wizard.SaveProjectAt(ProjectDefData.ProjectStatus.Prjst08Download, othersDone);
+            wizard.EditProcessTable("test/pac/drivera.exe", "test/pac/broken.exe");
+
+            PhaseEventArgs result = download(wizard);
+
+            Assert.Equal(PhaseResult.Fail, result.Result);
+            Assert.Equal(new[] { Resources.ErrorDownloadFailed }, wizard.Messages);
+            Assert.Equal(Status.pstate_0_to_download, Wizard.State(wizard.SavedProject(), "DriverA"));
+        }
+
+        [Fact]
+        [Trait("Process", "Own")]
+        public void ManualFolderThatCannotBeMadeFailsTheDownload()
+        {
+            Wizard wizard = new Wizard();
+            wizard.SaveProjectAt(ProjectDefData.ProjectStatus.Prjst08Download, othersDone);
+            File.WriteAllText(AppInitialPath.MY_MANUAL_FOLDER_PATH, "a file where the folder belongs");
+
+            PhaseEventArgs result = download(wizard);
+
+            Assert.Equal(PhaseResult.Fail, result.Result);
+            Assert.Equal(new[] { Resources.ErrorDownloadFailed }, wizard.Messages);
+        }
     }
 }

@@ -121,6 +121,8 @@ namespace WinUpGrd.Tests
         {
             Wizard wizard = new Wizard();
             wizard.SaveProjectAt(ProjectDefData.ProjectStatus.Prjst02ConfirmationAgreement);
+            Directory.CreateDirectory(Path.Combine(AppInitialPath.DEF_LOCAL_FOLDER_PATH, "sub"));
+            File.WriteAllText(Path.Combine(AppInitialPath.DEF_LOCAL_FOLDER_PATH, "sub", "kept.txt"), "kept");
             wizard.StopWhen = form =>
             {
                 if (Task(form) == Resources.TaskAskAgreement)
@@ -133,6 +135,7 @@ namespace WinUpGrd.Tests
 
             Assert.False(Directory.Exists(AppInitialPath.DEF_LOCAL_FOLDER_PATH));
             Assert.True(File.Exists(Path.Combine(backups().Single(), AppInitialPath.WUP_FILE_NAME)));
+            Assert.True(File.Exists(Path.Combine(backups().Single(), "sub", "kept.txt")));
             Assert.False(RunValueSet());
         }
     }

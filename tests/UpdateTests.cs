@@ -89,17 +89,42 @@ namespace WinUpGrd.Tests
             Assert.Equal(Status.pstate_9_not_install_selected, Wizard.State(saved, "OptionY"));
         }
 
+        /// <summary>
+        /// How many times the program's log in the definition folder holds the text.
+        /// </summary>
+        static int logged(string text)
+        {
+            return Directory.GetFiles(AppInitialPath.DEF_LOCAL_FOLDER_PATH, "*.log").Sum(log => File.ReadAllText(log).Split(new[] { text }, StringSplitOptions.None).Length - 1);
+        }
+
         [Fact]
         public void InstallerThatCannotStartIsRetriedThenLeftToItsCheck()
         {
             Wizard wizard = new Wizard();
-            wizard.SaveProjectAt(ProjectDefData.ProjectStatus.Prjst09UpdateMandatory, "DriverA=pstate_3_to_install", "CommonLib=pstate_5_checked", "DriverB=pstate_8_not_mutching", "GuideDoc=pstate_5_checked");
+            wizard.SaveProjectAt(ProjectDefData.ProjectStatus.Prjst09UpdateMandatory, "DriverA=pstate_3_to_install", "CommonLib=pstate_3_to_install", "DriverB=pstate_8_not_mutching", "GuideDoc=pstate_5_checked");
 
             PhaseEventArgs result = wizard.RunPhase(context => new FormPhaseOnInstall(context), project => project.ListUpdateMandatory);
 
             Assert.Equal(PhaseResult.Success, result.Result);
             Assert.Equal(Status.pstate_4_to_check_install, Wizard.State(wizard.SavedProject(), "DriverA"));
+            Assert.Equal(Status.pstate_4_to_check_install, Wizard.State(wizard.SavedProject(), "CommonLib"));
             Assert.False(File.Exists(wizard.DrivePath("util10/apps/drivera.txt")));
+            // Each of the two gets all its attempts.
+            Assert.Equal(2 * AppInitialParams.DOWNLOAD_TRY_MAX, logged("インストール用実行ファイルの情報が間違っています。"));
+        }
+
+        [Fact]
+        public void UninstallerThatCannotStartIsRetriedThenLeftToItsCheck()
+        {
+            Wizard wizard = new Wizard("TESTPC-A1", "DriverA", "DriverB");
+            wizard.SaveProjectAt(ProjectDefData.ProjectStatus.Prjst09UpdateMandatory, "DriverA=pstate_1_to_uninstall", "CommonLib=pstate_5_checked", "DriverB=pstate_1_to_uninstall", "GuideDoc=pstate_5_checked");
+
+            PhaseEventArgs result = wizard.RunPhase(context => new FormPhaseOnUninstall(context), project => project.ListUpdateMandatory);
+
+            Assert.Equal(PhaseResult.Success, result.Result);
+            Assert.Equal(Status.pstate_2_to_check_uninstall, Wizard.State(wizard.SavedProject(), "DriverA"));
+            Assert.Equal(Status.pstate_2_to_check_uninstall, Wizard.State(wizard.SavedProject(), "DriverB"));
+            Assert.Equal(2 * AppInitialParams.DOWNLOAD_TRY_MAX, logged("アンインストール用実行ファイルの情報が間違っている"));
         }
     }
 }

@@ -57,7 +57,7 @@ namespace WinUpGrd.FormMainFunctions {
             DateTime _currentTime = DateTime.Now;
 
             //日付時刻フォルダを作りながら移動。
-            string _targetPath = Path.Combine( AppInitialPath.LOG_FOLDER_PATH,  _currentTime.ToUniversalTime().ToString("yyyyMMdd_hhmmss") );
+            string _targetPath = Path.Combine( AppInitialPath.LOG_FOLDER_PATH,  _currentTime.ToUniversalTime().ToString("yyyyMMdd_HHmmss") );
 
             _debugLog.OutWithTag( "", 10, "Clear Current Project. Log is moved to " + _targetPath );
 
@@ -85,9 +85,9 @@ namespace WinUpGrd.FormMainFunctions {
         }
 
         /// <summary>
-        /// Copies only the top-level files of sourcePath and overwrites same-named files;
-        /// subfolders are not copied. Returns true only when sourcePath exists and every copy
-        /// succeeded. Any exception yields false, possibly after some files were already copied.
+        /// Copies the files of sourcePath and of its subfolders and overwrites same-named files.
+        /// Returns true only when sourcePath exists and every copy succeeded. Any exception yields
+        /// false, possibly after some files were already copied.
         /// </summary>
         private static bool CopyDirectory( string sourcePath, string targetPath ) {
             try {
@@ -112,6 +112,13 @@ namespace WinUpGrd.FormMainFunctions {
 
                         //ファイルをコピーする
                         File.Copy( file, dest, true );
+                    }
+
+                    //サブフォルダのコピー
+                    foreach( string folder in Directory.GetDirectories( sourcePath ) ) {
+                        if( !CopyDirectory( folder, Path.Combine( targetPath, Path.GetFileName( folder ) ) ) ) {
+                            return false;
+                        }
                     }
 
                     return true;

@@ -183,6 +183,9 @@ namespace WinUpGrd.FormMainFunctions
             }
 
             listDounloadModules = new List<DownloadItemInfo>(ListDownloadInfo);
+            canceled = false;
+            error = false;
+            cancelRequired = false;
             completedEvent = CompletedEvent;
             progressChangeEvent = ProgressChangeEvent;
             returnInvokeControl = SynchronizingObject;
@@ -267,6 +270,12 @@ namespace WinUpGrd.FormMainFunctions
                             break;
                         }
                     }
+                    else
+                    {
+                        // Nothing to do after the download.
+                        extractSuccess = true;
+                        break;
+                    }
                 }
                 if (extractSuccess == false)
                 {
@@ -302,6 +311,11 @@ namespace WinUpGrd.FormMainFunctions
                 return false;
             }
 
+            // A retry counts its bytes from the start again.
+            itemInfo.FileSizeDownloaded = 0;
+
+            HttpWebResponse webResponse = null;
+            FileStream fileStream = null;
             try
             {
                 debugLog.OutWithTag(this, 1, "Create HttpWebRequest instance.");
@@ -313,7 +327,7 @@ namespace WinUpGrd.FormMainFunctions
 
                 debugLog.OutWithTag(this, 1, "Get HttpWebResponse instance.");
 
-                HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
+                webResponse = (HttpWebResponse)webRequest.GetResponse();
 
                 debugLog.OutWithTag(this, 1, "Get response stream.");
 
@@ -347,16 +361,12 @@ namespace WinUpGrd.FormMainFunctions
                     progressChangeAsyncDownload();
                 }
 
-                // Frees the connection; unclosed responses use up the host's connection limit and
-                // later requests time out.
-                webResponse.Close();
-
                 debugLog.OutWithTag(this, 1, "Write to file.");
 
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
 
                 // テンポラリのデータを実際のファイルに書き込む
-                FileStream fileStream = new FileStream(path, FileMode.Create);
+                fileStream = new FileStream(path, FileMode.Create);
                 byte[] data = new byte[mem.Length];
                 mem.Seek(0, SeekOrigin.Begin);
                 mem.Read(data, 0, data.Length);
@@ -375,6 +385,19 @@ namespace WinUpGrd.FormMainFunctions
             {
                 debugLog.OutWithTag(this, 10, "Failed to download: " + e.Message);
                 return false;
+            }
+            finally
+            {
+                // Frees the connection and the file whether the download succeeded or failed;
+                // unclosed responses use up the host's connection limit and later requests time out.
+                if (webResponse != null)
+                {
+                    webResponse.Close();
+                }
+                if (fileStream != null)
+                {
+                    fileStream.Close();
+                }
             }
         }
 
@@ -423,7 +446,11 @@ namespace WinUpGrd.FormMainFunctions
                 p.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
 
                 p.Start();
-                p.WaitForExit(AppInitialParams.EXTRACT_FILE_TIME_OUT_MAX);
+                // A time-out, or the exit code RESULT_FAILED_UNPACK_EXE, is a failed extraction.
+                if (!p.WaitForExit(AppInitialParams.EXTRACT_FILE_TIME_OUT_MAX) || p.ExitCode == AppInitialParams.RESULT_FAILED_UNPACK_EXE)
+                {
+                    return false;
+                }
 
                 return true;
             }
@@ -455,14 +482,14 @@ namespace WinUpGrd.FormMainFunctions
                 return false;
             }
 
-            String destFileDir = Directory.GetParent(destPath).ToString();
-            if (Directory.Exists(destFileDir) == false)
-            {
-                Directory.CreateDirectory(destFileDir);
-            }
-
             try
             {
+                String destFileDir = Directory.GetParent(destPath).ToString();
+                if (Directory.Exists(destFileDir) == false)
+                {
+                    Directory.CreateDirectory(destFileDir);
+                }
+
                 File.Copy(srcPath, destPath, true);
             }
             catch

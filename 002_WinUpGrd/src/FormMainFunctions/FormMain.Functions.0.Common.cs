@@ -396,6 +396,7 @@ namespace WinUpGrd.FormMainFunctions
 				
 				// インストール実行カウントアップ
 				currentRunProcessListNum ++;
+				runProcessTryNum = 0;
 				if ( listInstallModules.Count > currentRunProcessListNum ) {
 					// 次のプロセス
 					startInstallListItem (currentRunProcessListNum);
@@ -429,6 +430,7 @@ namespace WinUpGrd.FormMainFunctions
 			
 			// インストール実行カウントアップ
 			currentRunProcessListNum ++;
+			runProcessTryNum = 0;
 			form_elements.progressBar_taskList.Maximum = listInstallModules.Count;
 			form_elements.progressBar_taskList.Value = currentRunProcessListNum;
 			form_elements.panel_taskList.Refresh();
@@ -686,6 +688,7 @@ namespace WinUpGrd.FormMainFunctions
 				
 				// アンインストール実行カウントアップ
 				currentRunProcessListNum ++;
+				runProcessTryNum = 0;
 				if ( listUninstallModules.Count > currentRunProcessListNum ) {
 					// 次のプロセス
 					startUninstallListItem (currentRunProcessListNum);
@@ -717,6 +720,7 @@ namespace WinUpGrd.FormMainFunctions
 
 			// アンインストール実行カウントアップ
 			currentRunProcessListNum ++;
+			runProcessTryNum = 0;
 			form_elements.progressBar_taskList.Maximum = listUninstallModules.Count;
 			form_elements.progressBar_taskList.Value = currentRunProcessListNum;
 			form_elements.panel_taskList.Refresh();

@@ -97,6 +97,14 @@ namespace WinUpGrd.FormMainFunctions
             {
                 runProc.Dispose();
             }
+            if (dlClient != null)
+            {
+                dlClient.Dispose();
+            }
+            if (checkDLTimer != null)
+            {
+                checkDLTimer.Dispose();
+            }
 
             // 親クラスのメソッドを呼出し
             base.Dispose();
@@ -239,7 +247,7 @@ namespace WinUpGrd.FormMainFunctions
                 var errString =
                     "[" + pDefInfoTmp.ProcessDefName + "]" +
                     resourceSet.DisplayName +
-                    "のダウンロード情報が不正です。\\n定義ファイルが壊れています。";
+                    "のダウンロード情報が不正です。\n定義ファイルが壊れています。";
                 debugLog.OutWithTag(this, 10, errString + "エラーコード:" + e.ToString());
                 MessageBox.Show(Properties.Resources.ErrorFileInvalid,
                     Properties.Resources.AppName,
@@ -306,6 +314,8 @@ namespace WinUpGrd.FormMainFunctions
                 listCheckModules[list_num].listsubProgressItem.Text = "";
                 appContext.FormElements.button_cancel.Enabled = true;
                 preTotalExtractedFileSize = 0;
+                // 前回の試行で受信した量は数えない
+                totalDownloadedBytes = totalDownloadedFileSize;
                 // ダウンロードが失敗してフリーズするのを防ぐタイマーの起動
                 this.onTimerCheckDownloadStop(null, null);
             }

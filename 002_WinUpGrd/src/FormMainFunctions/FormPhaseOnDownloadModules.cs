@@ -249,7 +249,7 @@ namespace WinUpGrd.FormMainFunctions
                 {
                     string errInfo = "[" + processInfo.ProcessDefName
                         + "]" + processResourcesSetOfCurrentLocale.DisplayName
-                        + "のダウンロード情報が不正です。\\n定義ファイルが壊れています。";
+                        + "のダウンロード情報が不正です。\n定義ファイルが壊れています。";
                     debugLog.OutWithTag(
                         "addDownloadItemList", CDebugLog.LogLevel.LV_10,errInfo + "エラーコード:" + e.ToString()
                     );
@@ -306,7 +306,7 @@ namespace WinUpGrd.FormMainFunctions
                 {
                     string errInfo = "[" + processInfo.ProcessDefName
                         + "]" + processResourcesSetOfCurrentLocale.DisplayName
-                        + "のダウンロード情報が不正です。\\n定義ファイルが壊れています。";
+                        + "のダウンロード情報が不正です。\n定義ファイルが壊れています。";
                     debugLog.OutWithTag(
                         "addDownloadItemList",CDebugLog.LogLevel.LV_10, errInfo + "エラーコード:" + e.ToString()
                     );

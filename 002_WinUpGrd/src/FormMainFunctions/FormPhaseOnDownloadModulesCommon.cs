@@ -236,7 +236,7 @@ namespace WinUpGrd.FormMainFunctions
             }
             catch (Exception ex)
             {
-                string message = "[" + procManual.ProcessDefName + "]" + procManual.DisplayName + "のダウンロード情報が不正です。\\n定義ファイルが壊れています。";
+                string message = "[" + procManual.ProcessDefName + "]" + procManual.DisplayName + "のダウンロード情報が不正です。\n定義ファイルが壊れています。";
 
                 debugLog.OutWithTag(this, 10, message + "エラーコード:" + ex.ToString());
 
@@ -288,6 +288,11 @@ namespace WinUpGrd.FormMainFunctions
                         {
                             procManual.endedProcessDefName = pDefInfoTmp.ProcessDefName;
                         }
+                        else
+                        {
+                            // 再利用するので、ダウンロードなしで処理済みにする
+                            UpdateProcessState(pDefInfoTmp.ProcessDefName, ProjectDef.ProcessStates.pstate_1_to_uninstall);
+                        }
                     }
                     else
                     {
@@ -305,7 +310,7 @@ namespace WinUpGrd.FormMainFunctions
             }
             catch (Exception ex)
             {
-                string message = "[" + procInstaller.ProcessDefName + "]" + procInstaller.DisplayName + "のダウンロード情報が不正です。\\n定義ファイルが壊れています。";
+                string message = "[" + procInstaller.ProcessDefName + "]" + procInstaller.DisplayName + "のダウンロード情報が不正です。\n定義ファイルが壊れています。";
 
                 debugLog.OutWithTag(this, 10, message + "エラーコード:" + ex.ToString());
 
@@ -347,7 +352,7 @@ namespace WinUpGrd.FormMainFunctions
 
             if (listDounloadModules[list_num].url == null || string.IsNullOrWhiteSpace(listDounloadModules[list_num].savePath) || string.IsNullOrEmpty(listDounloadModules[list_num].savePath))
             {
-                string message = "[" + listDounloadModules[list_num].ProcessDefName + "]" + listDounloadModules[list_num].DisplayName + "のダウンロード情報が不正です。\\n定義ファイルが壊れています。";
+                string message = "[" + listDounloadModules[list_num].ProcessDefName + "]" + listDounloadModules[list_num].DisplayName + "のダウンロード情報が不正です。\n定義ファイルが壊れています。";
 
                 debugLog.OutWithTag(this, 10, message);
 
@@ -505,7 +510,7 @@ namespace WinUpGrd.FormMainFunctions
             this.form_elements.label_current_task_taskList.Text = Properties.Resources.TaskDownloading + " (" + string.Format("{0:#,0} / ", totalDownloadedFileSize) + string.Format("{0:#,0} bytes", totalDownloadSize) + ")";
 
             double progress = ((double)totalDownloadedFileSize + (double)totalExtractedFileSize) / ((double)totalDownloadSize * 2) * 100;
-            int progressBarValue = (int)(progress) * 100;
+            int progressBarValue = (int)(progress * 100);
             this.form_elements.progressBar_taskList.Value = progressBarValue;
 
             downloadTryNum = 0;
@@ -721,7 +726,7 @@ namespace WinUpGrd.FormMainFunctions
             this.form_elements.label_current_task_taskList.Text = Properties.Resources.TaskDownloading + " (" + string.Format("{0:#,0} / ", totalDownloadedFileSize) + string.Format("{0:#,0} bytes", totalDownloadSize) + ")";
 
             double progress = ((double)totalDownloadedFileSize + (double)totalExtractedFileSize) / ((double)totalDownloadSize * 2) * 100;
-            int progressBarValue = (int)(progress) * 100;
+            int progressBarValue = (int)(progress * 100);
             this.form_elements.progressBar_taskList.Value = progressBarValue;
 
             this.form_elements.panel_taskList.Refresh();

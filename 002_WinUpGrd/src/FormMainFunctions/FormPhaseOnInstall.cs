@@ -245,12 +245,11 @@ namespace WinUpGrd.FormMainFunctions
             return;
         }
         /// <summary>
-        /// Retries the current item until DOWNLOAD_TRY_MAX total attempts, then skips it.
+        /// Retries the current item until DOWNLOAD_TRY_MAX attempts, then skips it.
         /// </summary>
         void runProcFailed()
         {
-            // The count is never reset between items, so attempts used on one item reduce those
-            // left for the next.
+            // The count starts again for each item.
             runProcessTryNum++;
             if (runProcessTryNum < AppInitialParams.DOWNLOAD_TRY_MAX)
             {
@@ -265,6 +264,7 @@ namespace WinUpGrd.FormMainFunctions
                 // A skipped item still counts as handled; once the list is used up the phase ends
                 // as a success.
                 currentRunProcessListNum++;
+                runProcessTryNum = 0;
                 if (listInstallModules.Count > currentRunProcessListNum)
                 {
                     startInstallListItem(currentRunProcessListNum);
@@ -289,6 +289,7 @@ namespace WinUpGrd.FormMainFunctions
 
             // インストール完了
             currentRunProcessListNum++;
+            runProcessTryNum = 0;
 
             // 進捗度を更新
             appContext.FormElements.progressBar_taskList.Maximum = listInstallModules.Count;

@@ -250,12 +250,11 @@ namespace WinUpGrd.FormMainFunctions
             return;
         }
         /// <summary>
-        /// Retries the current item until DOWNLOAD_TRY_MAX total attempts, then skips it.
+        /// Retries the current item until DOWNLOAD_TRY_MAX attempts, then skips it.
         /// </summary>
         void runProcFailed()
         {
-            // The count is never reset between items, so attempts used on one item reduce those
-            // left for the next.
+            // The count starts again for each item.
             runProcessTryNum++;
             if (runProcessTryNum < AppInitialParams.DOWNLOAD_TRY_MAX)
             {
@@ -269,6 +268,7 @@ namespace WinUpGrd.FormMainFunctions
                 UpdateProcessState(listUninstallModules[currentRunProcessListNum].ProcessDefName, ProjectDefData.ProcessStatus.pstate_2_to_check_uninstall);
 
                 currentRunProcessListNum++;
+                runProcessTryNum = 0;
                 if (listUninstallModules.Count > currentRunProcessListNum)
                 {
                     startUninstallListItem(currentRunProcessListNum);
@@ -294,6 +294,7 @@ namespace WinUpGrd.FormMainFunctions
 
             // アンインストール完了
             currentRunProcessListNum++;
+            runProcessTryNum = 0;
 
             // 進捗度を更新
             appContext.FormElements.progressBar_taskList.Maximum = listUninstallModules.Count;

@@ -333,6 +333,7 @@ namespace WinUpGrd.FormMainFunctions {
                     if( this.SuspendDesiredCondition == SUSPEND_DESIRED_CONDITION.DesiredAbort
                         || this.SuspendDesiredCondition == SUSPEND_DESIRED_CONDITION.DesiredSuspend ) {
                         isAvailable = false;
+                        checkingNetMsgDlg.Close();
                         return isAvailable;
                     }
                     if( NetworkInterface.GetIsNetworkAvailable() ) {
@@ -552,6 +553,7 @@ namespace WinUpGrd.FormMainFunctions {
                 startTrigerTimer.Dispose();
                 startTrigerTimer = null;
             }
+            base.Dispose();
         }
         
         /*

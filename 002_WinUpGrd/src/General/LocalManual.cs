@@ -29,10 +29,9 @@ namespace WinUpGrd.General
             CDebugLog log = new CDebugLog();
 
             ProcessDefInfo targetProcess = appContext.ProcessDefTable.GetProcessDefInfo(processDefName);
-            // Resources is looked up before the null check on targetProcess, so
-            // GetCurrentLocaleResourceSet receives whatever the lookup returned, including null.
-            ProcessDefInfo.ProcessResourcesSet Resources = ProcessInfoFunc.GetCurrentLocaleResourceSet(targetProcess);
-            if (Resources == null)
+            // Resources is looked up only for a definition that matched the name.
+            ProcessDefInfo.ProcessResourcesSet Resources = targetProcess == null ? null : ProcessInfoFunc.GetCurrentLocaleResourceSet(targetProcess);
+            if (targetProcess != null && Resources == null)
             {
                 return;
             }

@@ -324,8 +324,8 @@ namespace WinUpGrd.General
                         }
                     }
                     /// <summary>
-                    /// The attribute is named Utc, but CheckInstall still calls ToUniversalTime. An
-                    /// Unspecified kind is therefore treated as local time and shifted.
+                    /// UTC, as the attribute's name says: CheckInstall takes an Unspecified kind as UTC
+                    /// and converts a local one.
                     /// </summary>
                     [XmlAttribute("TimeStampUtc")]
                     public DateTime TimeStamp { get; set; }

@@ -20,7 +20,7 @@ namespace WinUpGrd.General
             log.OutWithTag(this, 10, "XML serializing ProcessDefTableData to " + filePath);
 
             // The folder has to exist before FileStream can create the file inside it.
-            if (Directory.Exists(Path.GetDirectoryName(filePath)) == false)
+            if (Path.GetDirectoryName(filePath) != "" && Directory.Exists(Path.GetDirectoryName(filePath)) == false)
             {
                 try
                 {
@@ -82,7 +82,7 @@ namespace WinUpGrd.General
 
                 try
                 {
-                    using (FileStream fileStream = new FileStream(filePath, FileMode.Open))
+                    using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                     {
                         // The flag is set as soon as the file opens, and a deserialize failure
                         // below clears it again.
@@ -99,10 +99,8 @@ namespace WinUpGrd.General
                             isSucceded = false;
                         }
 
-                        // After a failed parse this still assigns a fresh, empty
-                        // ProcessDefTableData, so the caller's previous data is dropped even
-                        // though false is returned.
-                        if (data != null)
+                        // After a failed parse the caller's data is left as it was.
+                        if (isSucceded && data != null)
                         {
                             data = readData;
                         }

@@ -67,7 +67,9 @@ namespace WinUpGrd.General
                 // means not installed.
                 Process py = Process.Start(strExeName,"");
                 py.WaitForExit();
-                if (py.ExitCode == 0)
+                int exitCode = py.ExitCode;
+                py.Dispose();
+                if (exitCode == 0)
                 {
                     log.OutWithTag(process, 10, "Installed.");
                     return (tagInstallState.Installed);
@@ -89,7 +91,8 @@ namespace WinUpGrd.General
                 if (CFileExists.FileExists(confirmInfo.FilePath))
                 {
                     DateTime utcLocalFile = File.GetLastWriteTimeUtc(confirmInfo.FilePath);
-                    DateTime utcTarget = confirmInfo.TimeStamp.ToUniversalTime();
+                    // The stamp is UTC (TimeStampUtc); one read without a zone is taken as UTC too.
+                    DateTime utcTarget = (confirmInfo.TimeStamp.Kind == DateTimeKind.Unspecified ? DateTime.SpecifyKind(confirmInfo.TimeStamp, DateTimeKind.Utc) : confirmInfo.TimeStamp).ToUniversalTime();
 
                     // Only calendar days in UTC are compared. For example, a file written 2:00 UTC
                     // and a target of 23:00 UTC on the same day count as equal.

@@ -20,7 +20,7 @@ namespace WinUpGrd.General
             CDebugLog log = new CDebugLog();
             log.OutWithTag(this, 10, "XML serializing ProjectDefData to " + filePath);
 
-            if (Directory.Exists(Path.GetDirectoryName(filePath)) == false)
+            if (Path.GetDirectoryName(filePath) != "" && Directory.Exists(Path.GetDirectoryName(filePath)) == false)
             {
                 try
                 {
@@ -63,8 +63,8 @@ namespace WinUpGrd.General
         }
 
         /// <summary>
-        /// The caller's data is replaced only when it is non-null. After a parse failure it still
-        /// receives a new empty ProjectDefData while false is returned.
+        /// The caller's data is replaced only when it is non-null and the file was read; after a
+        /// parse failure it is left as it was.
         /// </summary>
         public bool XmlDeserialize(string filePath, ref ProjectDefData data)
         {
@@ -79,7 +79,7 @@ namespace WinUpGrd.General
 
                 try
                 {
-                    using (FileStream fileStream = new FileStream(filePath, FileMode.Open))
+                    using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                     {
                         // The flag is set once the file opens and cleared again if Deserialize
                         // fails.
@@ -96,7 +96,7 @@ namespace WinUpGrd.General
                             isSucceded = false;
                         }
 
-                        if (data != null)
+                        if (isSucceded && data != null)
                         {
                             data = readData;
                         }

@@ -292,7 +292,7 @@ namespace WinUpGrd.General
                 // 引数指定のファイルをOPEN
                 try
                 {
-                    using (FileStream fs = new FileStream(importFilePath, FileMode.Open))
+                    using (FileStream fs = new FileStream(importFilePath, FileMode.Open, FileAccess.Read))
                     {
                         _canSerialize = true;
 

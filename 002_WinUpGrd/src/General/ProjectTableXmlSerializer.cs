@@ -28,7 +28,7 @@ namespace WinUpGrd.General
             dbglog.OutWithTag(this, 10, "XML serializing ProjectTableData to " + filePath);
 
             // フォルダが存在しなければ作る
-            if (false == Directory.Exists(Path.GetDirectoryName(filePath)))
+            if (Path.GetDirectoryName(filePath) != "" && false == Directory.Exists(Path.GetDirectoryName(filePath)))
             {
                 try
                 {
@@ -81,7 +81,7 @@ namespace WinUpGrd.General
             {
                 try
                 {
-                    using (FileStream fileStProject = new FileStream(filePath, FileMode.Open))
+                    using (FileStream fileStProject = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                     {
                         // XML からデシリアライズして返す
                         isSucceeded = true;
@@ -106,15 +106,17 @@ namespace WinUpGrd.General
                         }
 
                         // The result is only handed back when the caller passes a non-null object;
-                        // with null, the caller gets nothing back even on success.
-                        if (null != data)
+                        // with null, the caller gets nothing back even on success. After a failure
+                        // the caller's data and the conversion table are left as they were.
+                        if (isSucceeded && null != data)
                         {
                             data = deserializedData;
                         }
 
-						// This runs even when deserialization failed, which resets the conversion
-						// table to the empty list of a fresh ProjectTableData.
-						SetConvertStrings(deserializedData.ListConvertStringSet);
+						if (isSucceeded)
+						{
+							SetConvertStrings(deserializedData.ListConvertStringSet);
+						}
                     }
                 }
                 catch

@@ -100,9 +100,9 @@ namespace WinUpGrd.General
             {
                 try
                 {
-                    // The file is opened in FileMode.Open; any I/O failure here is caught by the
+                    // The file is opened for reading only; any I/O failure here is caught by the
                     // outer catch and reported as false.
-                    using (System.IO.FileStream fileStream = new System.IO.FileStream(importFilePath, System.IO.FileMode.Open))
+                    using (System.IO.FileStream fileStream = new System.IO.FileStream(importFilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                     {
                         // A separate instance receives the parsed data, so this list is replaced
                         // only after a fully successful deserialize; a bad file leaves the current
@@ -393,8 +393,10 @@ namespace WinUpGrd.General
                     string installerPath = Path.Combine(this.pConst.MY_APP_FOLDER_PATH, "osupckmc.exe");
                     Process proc = Process.Start(installerPath, "");
                     proc.WaitForExit();
+                    int exitCode = proc.ExitCode;
+                    proc.Dispose();
 
-                    if (proc.ExitCode == 0)
+                    if (exitCode == 0)
                     {
                         hasInstalled = true;
                     } else
@@ -424,10 +426,10 @@ namespace WinUpGrd.General
                     // 更新日は ユニバーサルタイム・ゾーン / ローカルタイム・ゾーンを統一しないと、誤差がでて、正しく判定できない。 2013/04/23
                     DateTime lwtInstall = File.GetLastWriteTimeUtc(this.UpdatedFilePathConverted);
                     // The stored stamp is converted to UTC so both sides use the same zone. A
-                    // stamp parsed with unspecified kind is treated as local time, so the
-                    // machine's offset shifts it. Without this, a file written near midnight could
-                    // land on different calendar days and the check would fail.
-                    DateTime lwtDefined = this.UpdatedFileLastWriteTimeStamp.ToUniversalTime();
+                    // stamp parsed with unspecified kind is already UTC, so the machine's offset
+                    // does not shift it. Without this, a file written near midnight could land on
+                    // different calendar days and the check would fail.
+                    DateTime lwtDefined = (this.UpdatedFileLastWriteTimeStamp.Kind == DateTimeKind.Unspecified ? DateTime.SpecifyKind(this.UpdatedFileLastWriteTimeStamp, DateTimeKind.Utc) : this.UpdatedFileLastWriteTimeStamp).ToUniversalTime();
                     // Only the calendar day is compared, so the time of day is ignored. For
                     // example, a file written 2:00 UTC still matches a definition stamp of 23:00
                     // UTC on the same day.

@@ -21,6 +21,10 @@ namespace WinUpGrd.Common.DebugLog
             /// given error code. No source handle or insert arguments are passed.
             /// </summary>
             public const UInt32 FormatMessageFromSystem = 0x00001000;
+            /// <summary>
+            /// Inserts in the system text are left as they are instead of being filled in.
+            /// </summary>
+            public const UInt32 FormatMessageIgnoreInserts = 0x00000200;
 
             [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
             public extern static UInt32 FormatMessage(
@@ -51,8 +55,8 @@ namespace WinUpGrd.Common.DebugLog
         //-------- デフォルト値 --------
         private const int DefaultFilterLevelDebugMsgOnRelease = LvImportant;
         /// <summary>
-        /// The constructor always applies these release defaults, so only LvImportant (10) messages
-        /// reach the file until the filter properties are changed.
+        /// The constructor applies these release defaults, so only LvImportant (10) messages reach
+        /// the file until the filter properties are changed; a Debug build lowers them.
         /// </summary>
         private const int DefaultFilterLevelLogMsgOnRelease = LvImportant;
         private const int DefaultFilterLevelDebugMsgOnDebug = LvDebug;
@@ -144,10 +148,11 @@ namespace WinUpGrd.Common.DebugLog
             LogSetting3_Encording = DEFAULT_ENCODING;
             LogSetting4_TimeStamp = DefaultTimeStamp;
 
-            // New instances start with the release filter levels. setDebugSetting is the only
-            // shown code that lowers them.
+            // New instances start with the release filter levels. setDebugSetting lowers them in
+            // a Debug build.
             Filter_Level_DebugPrint = DefaultFilterLevelDebugMsgOnRelease;
             Filter_Level_LogOut = DefaultFilterLevelLogMsgOnRelease;
+            setDebugSetting();
 
         }
         #endregion Constructer
@@ -233,9 +238,7 @@ namespace WinUpGrd.Common.DebugLog
         /// <param name="args">{0} 部分の置換え文字列、{1} 部分の置換い文字列 ...</param>
         public void OutWithTag(object tagObject, int debugOutLevel, int logOutLevel, string format, params object[] args)
         {
-            // A null tag becomes "tag0" here, because _LogOut calls tagObject.ToString() while
-            // ShowTag is on. Callers of the other overloads must pass a non-null tag when ShowTag
-            // is true.
+            // A null tag becomes "tag0", here and in _LogOut for the other overloads.
             if (tagObject == null)
             {
                 tagObject = DefaultTag;
@@ -275,7 +278,7 @@ namespace WinUpGrd.Common.DebugLog
             // Code 0 means no error was recorded, so no system text is looked up.
             if (errCode == 0)
             {
-                OutWithTag(tagObject, debugOut_Level, debugOut_Level, "Not found Last Error.");
+                OutWithTag(tagObject, debugOut_Level, logOut_Level, "Not found Last Error.");
                 return;
             }
 
@@ -283,7 +286,7 @@ namespace WinUpGrd.Common.DebugLog
             // the text may be empty if the lookup fails.
             StringBuilder sb = new StringBuilder(255);
             NativeMethods.FormatMessage(
-                NativeMethods.FormatMessageFromSystem,
+                NativeMethods.FormatMessageFromSystem | NativeMethods.FormatMessageIgnoreInserts,
                 IntPtr.Zero,
                 (UInt32)errCode,
                 0,
@@ -291,9 +294,7 @@ namespace WinUpGrd.Common.DebugLog
                 sb.Capacity,
                 IntPtr.Zero);
 
-            // debugOut_Level is passed as both levels, so logOut_Level has no effect on filtering
-            // for error messages.
-            OutWithTag(tagObject, debugOut_Level, debugOut_Level, "Last Error = {0}", sb.ToString() );
+            OutWithTag(tagObject, debugOut_Level, logOut_Level, "Last Error = {0}", sb.ToString() );
         }
 
         #endregion Object Method
@@ -337,7 +338,7 @@ namespace WinUpGrd.Common.DebugLog
             }
             if (FormatParam3_ShowTag)
             {
-                message = message + "[" + tagObject.ToString() + "] ";
+                message = message + "[" + (tagObject ?? DefaultTag).ToString() + "] ";
             }
             if (!string.IsNullOrWhiteSpace(FormatParam4_HeaderMessage))
             {
@@ -359,9 +360,8 @@ namespace WinUpGrd.Common.DebugLog
                     {
                         // Placeholders are replaced as plain text, not with string.Format. "{0:N}"
                         // stays unreplaced and escaped braces are not handled. A null argument
-                        // throws, and the exception is swallowed, leaving the text only partly
-                        // replaced.
-                        swapMessage = swapMessage.Replace("{" + i + "}", args[i].ToString());
+                        // becomes an empty string.
+                        swapMessage = swapMessage.Replace("{" + i + "}", Convert.ToString(args[i]));
                     }
                 }
                 catch (Exception ex)
@@ -402,13 +402,13 @@ namespace WinUpGrd.Common.DebugLog
             }
             if (FormatParam3_ShowTag)
             {
-                message = message + tagObject.ToString() + ", ";
+                message = message + (tagObject ?? DefaultTag).ToString() + ", ";
             }
             if (LogSetting4_TimeStamp)
             {
                 DateTime now = System.DateTime.Now;
-                // Milliseconds are not zero-padded: 5 ms prints as ".5" and 50 ms as ".50".
-                string nowstr = now.ToString("yyyy/MM/dd, HH:mm:ss") + "." + now.Millisecond;
+                // Milliseconds are zero-padded: 5 ms prints as ".005".
+                string nowstr = now.ToString("yyyy/MM/dd, HH:mm:ss") + "." + now.Millisecond.ToString("000");
                 message = message + nowstr + ", ";
             }
             if (!string.IsNullOrWhiteSpace(FormatParam4_HeaderMessage))
@@ -429,7 +429,7 @@ namespace WinUpGrd.Common.DebugLog
                 {
                     for (int i = 0; i < args.Length; i++)
                     {
-                        swapMessage = swapMessage.Replace("{" + i + "}", args[i].ToString());
+                        swapMessage = swapMessage.Replace("{" + i + "}", Convert.ToString(args[i]));
                     }
                 }
                 catch (Exception ex)

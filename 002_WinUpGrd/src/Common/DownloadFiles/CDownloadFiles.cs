@@ -45,10 +45,13 @@ namespace WinUpGrd.Common.DownloadFiles
         private bool IsDownloading { get; set; }
         public void Dispose()
         {
-            // downloadClient exists only after StartDownload has been called, so Dispose must come
-            // after at least one StartDownload.
-            downloadClient.Dispose();
-            downloadClient = null;
+            // downloadClient exists only after StartDownload has been called, and the first
+            // Dispose clears it.
+            if (downloadClient != null)
+            {
+                downloadClient.Dispose();
+                downloadClient = null;
+            }
             return;
         }
         /// <summary>
@@ -78,7 +81,7 @@ namespace WinUpGrd.Common.DownloadFiles
 
             // ディレクトリがなかったら作成しておく
             string dirPath = Path.GetDirectoryName(savePath);
-            if (!Directory.Exists(dirPath))
+            if (!string.IsNullOrEmpty(dirPath) && !Directory.Exists(dirPath))
             {
                 Directory.CreateDirectory(dirPath);
             }
@@ -98,6 +101,8 @@ namespace WinUpGrd.Common.DownloadFiles
                 {
                     return false;
                 }
+                // Any other failure also means that no download started.
+                return false;
             }
 
             IsDownloading = true;

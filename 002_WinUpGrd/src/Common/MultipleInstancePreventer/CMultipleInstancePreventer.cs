@@ -14,10 +14,9 @@ namespace WinUpGrd.Common.MultipleInstancePreventer
         #region private member variables
         private string mMutexName = "";
         /// <summary>
-        /// Static, so every instance shares it. A later getMutex call on another instance replaces
-        /// the reference held by the first.
+        /// Each instance keeps its own handle, so a getMutex call on another instance leaves it alone.
         /// </summary>
-        private static Mutex mMutexObject = null;
+        private Mutex mMutexObject = null;
         private bool mCreateGlobal = false;
         private bool mHasMutexOwnership = false;
         #endregion private member variables
@@ -33,7 +32,15 @@ namespace WinUpGrd.Common.MultipleInstancePreventer
         ~CMultipleInstancePreventer()
         {
             //-------- リソース解放 --------
-            releaseMutex();
+            // Runs on the finalizer thread, which does not own the mutex: the release throws and
+            // is ignored.
+            try
+            {
+                releaseMutex();
+            }
+            catch (ApplicationException)
+            {
+            }
         }
         #endregion Constructer
 
@@ -106,15 +113,20 @@ namespace WinUpGrd.Common.MultipleInstancePreventer
 
         public void releaseMutex()
         {
-            // Runs only while ownership is held, so calling it again from Dispose and then the
-            // finalizer does nothing more.
+            // Releases only while ownership is held and closes the handle, so calling it again from
+            // Dispose and then the finalizer does nothing more.
             if (mHasMutexOwnership)
             {
                 mMutexObject.ReleaseMutex();
                 mHasMutexOwnership = false;
                 mMutexObject.Close();
                 mMutexObject = null;
-            }            
+            }
+            else if (mMutexObject != null)
+            {
+                mMutexObject.Close();
+                mMutexObject = null;
+            }
         }
 
         #endregion Object Method
