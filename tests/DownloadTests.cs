@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using WinUpGrd.FormMainFunctions;
@@ -55,47 +56,41 @@ namespace WinUpGrd.Tests
             Assert.DoesNotContain("drivera.html", index);
         }
 
-        [Fact]
-        public void MissingModuleOnTheServerFailsAndKeepsItToDownload()
+        /// <summary>
+        /// The download from a project saved at Prjst08 after the change fails with its message
+        /// and leaves Driver A to download.
+        /// </summary>
+        static void downloadFails(Action<Wizard> change)
         {
             Wizard wizard = new Wizard();
             wizard.SaveProjectAt(ProjectDefData.ProjectStatus.Prjst08Download, othersDone);
-            wizard.EditProcessTable("test/pac/drivera.exe", "test/pac/missing.exe");
+            change(wizard);
 
             PhaseEventArgs result = download(wizard);
 
             Assert.Equal(PhaseResult.Fail, result.Result);
             Assert.Equal(new[] { Resources.ErrorDownloadFailed }, wizard.Messages);
             Assert.Equal(Status.pstate_0_to_download, Wizard.State(wizard.SavedProject(), "DriverA"));
+        }
+
+        [Fact]
+        public void MissingModuleOnTheServerFailsAndKeepsItToDownload()
+        {
+            downloadFails(wizard => wizard.EditProcessTable("test/pac/drivera.exe", "test/pac/missing.exe"));
         }
 
         [Fact]
         [Trait("Process", "Own")]
         public void ModuleThatFailsToExtractFailsAndKeepsItToDownload()
         {
-            Wizard wizard = new Wizard();
-            wizard.SaveProjectAt(ProjectDefData.ProjectStatus.Prjst08Download, othersDone);
-            wizard.EditProcessTable("test/pac/drivera.exe", "test/pac/broken.exe");
-
-            PhaseEventArgs result = download(wizard);
-
-            Assert.Equal(PhaseResult.Fail, result.Result);
-            Assert.Equal(new[] { Resources.ErrorDownloadFailed }, wizard.Messages);
-            Assert.Equal(Status.pstate_0_to_download, Wizard.State(wizard.SavedProject(), "DriverA"));
+            downloadFails(wizard => wizard.EditProcessTable("test/pac/drivera.exe", "test/pac/broken.exe"));
         }
 
         [Fact]
         [Trait("Process", "Own")]
         public void ManualFolderThatCannotBeMadeFailsTheDownload()
         {
-            Wizard wizard = new Wizard();
-            wizard.SaveProjectAt(ProjectDefData.ProjectStatus.Prjst08Download, othersDone);
-            File.WriteAllText(AppInitialPath.MY_MANUAL_FOLDER_PATH, "a file where the folder belongs");
-
-            PhaseEventArgs result = download(wizard);
-
-            Assert.Equal(PhaseResult.Fail, result.Result);
-            Assert.Equal(new[] { Resources.ErrorDownloadFailed }, wizard.Messages);
+            downloadFails(wizard => File.WriteAllText(AppInitialPath.MY_MANUAL_FOLDER_PATH, "a file where the folder belongs"));
         }
     }
 }
